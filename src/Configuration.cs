@@ -514,7 +514,7 @@ namespace FlyBeeperService
             str += _nmeaOutputFormats.ToString("X2");
             str += _serialPressureTimeOut.ToString("X2");
             str += _fanet_target_type.ToString("X2");
-            str += _time_offset.ToString("X2");
+            str += ((byte)_time_offset).ToString("X2");
             str += "\r\n";
             return str;
 
@@ -551,7 +551,7 @@ namespace FlyBeeperService
                     i++;
                     _micro = dat[i++];
 
-                    Name = Encoding.UTF8.GetString(dat, i, 26).Trim();
+                    Name = Encoding.UTF8.GetString(dat, i, 26).Trim().Trim('\0');
                     i += 26;
                     TxPower = dat[i++];
                     Type1TrackTimeout = dat[i++];
@@ -611,7 +611,7 @@ namespace FlyBeeperService
                     _nmeaOutputFormats = dat[i++];
                     _serialPressureTimeOut = dat[i++];
                     _fanet_target_type = dat[i++];
-                    _time_offset = dat[i++];
+                    _time_offset = (sbyte)dat[i++];
                 }
                 catch (Exception)
                 {
